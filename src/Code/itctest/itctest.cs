@@ -40,10 +40,10 @@ namespace CyroLix
 
             long memStart = GC.GetTotalMemory(true);
             DateTime tablesStart = DateTime.Now;
-            test.LoadIpCountryTable("resources\\apnic.latest");
-            test.LoadIpCountryTable("resources\\arin.latest");
-            test.LoadIpCountryTable("resources\\lacnic.latest");
-            test.LoadIpCountryTable("resources\\ripencc.latest");
+            test.LoadIpCountryTable("resources/apnic.latest");
+            test.LoadIpCountryTable("resources/arin.latest");
+            test.LoadIpCountryTable("resources/lacnic.latest");
+            test.LoadIpCountryTable("resources/ripencc.latest");
             DateTime tablesEnd = DateTime.Now;
 
             GC.Collect();

@@ -8,7 +8,7 @@ namespace CyroLix
 {
     public class ITCTest {
 
-        public CyroLix.Utils.Net.IPToCountry Ip2Country = new CyroLix.Utils.Net.IPToCountry();
+        public IPToCountry Ip2Country = new IPToCountry();
 
         public void LoadIpCountryTable(string name) {
             FileStream istream = new FileStream(name, FileMode.Open);
